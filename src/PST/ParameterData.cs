@@ -27,6 +27,13 @@ namespace PST
     private IParameterDataServer iParameterDataServer;
     private bool isEditedParameter;
 
+    public ParameterData(string cases, string paramData, ResourceManager resourceManager)
+    {
+      this.cases = cases;
+      this.paramData = paramData;
+      this.resourceManager = resourceManager;
+    }
+
     public event TypeDataEventHandler typeDataChanged
     {
       // Synchronized locks on this instance, so adding and removing handlers from different
