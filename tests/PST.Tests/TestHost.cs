@@ -14,19 +14,20 @@ namespace PST.Tests
   internal class TestHost
   {
     public PCMParameterDataServer Server = new PCMParameterDataServer();
+    public PCMNavigatorStructureObject Root;
     public PCMNavigatorStructureObject Function;
     public PCMNavigatorStructureObject OtherFunction;
     private PCMNavigatorStructure structure = new PCMNavigatorStructure(new PCMKernel(), DataStructureType.Configuration);
 
     public TestHost(string deviceType)
     {
-      PCMNavigatorStructureObject root = this.Node(null, DataStructureObjectType.GLOBALROOT, "Root");
-      PCMNavigatorStructureObject device = this.Node(root, DataStructureObjectType.IED, deviceType);
+      this.Root = this.Node(null, DataStructureObjectType.GLOBALROOT, "Root");
+      PCMNavigatorStructureObject device = this.Node(this.Root, DataStructureObjectType.IED, deviceType);
       this.Function = this.Node(device, DataStructureObjectType.FUNCTION, "PHLPTOC");
       this.OtherFunction = this.Node(device, DataStructureObjectType.FUNCTION, "PHIPTOC");
     }
 
-    private PCMNavigatorStructureObject Node(PCMNavigatorStructureObject parent, DataStructureObjectType type, string typeName)
+    public PCMNavigatorStructureObject Node(PCMNavigatorStructureObject parent, DataStructureObjectType type, string typeName)
     {
       return new PCMNavigatorStructureObject(this.structure, parent, new DataStructureObject(type, DataStructureType.Configuration), typeName);
     }

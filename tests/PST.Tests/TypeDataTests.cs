@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using DRAVEVIO.PCM.Data.EnumTypes;
 using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using Xunit;
@@ -95,6 +96,14 @@ namespace PST.Tests
       Assert.Equal("HH.mm.ss.fff", rexHost.Add(rexHost.Function, true, "Time", null, dateDefinition).TypeData.Format);
       Assert.Equal("00.00.00.000", rexHost.Add(rexHost.Function, true, "Date", null, dateDefinition).TypeData.DefaultValue);
       Assert.Equal("1972-01-01", host.Add(host.Function, true, "Day", null, "<commonSA:Values type=\"DATETIME\"/>\n<commonSA:Format format=\"yyyy-MM-dd\"/>").TypeData.DefaultValue);
+
+      // An IEC 61850 protocol, found from the Configuration structure while another is active,
+      // makes the device a remote device.
+      PCMNavigatorStructureObject remote = rexHost.Node(rexHost.Root, DataStructureObjectType.RemoteDeviceRTU, "REX640");
+      remote.Dso.SetPropertyValue("ProtocolName", "IEC61850-8-1");
+      remote.Kernel.Navigator.ActiveStructure = DataStructureType.Monitoring;
+      PCMNavigatorStructureObject remoteFunction = rexHost.Node(remote, DataStructureObjectType.FUNCTION, "PHLPTOC");
+      Assert.Equal("HH.mm.ss.fff", rexHost.Add(remoteFunction, true, "Time", null, dateDefinition).TypeData.Format);
 
       IParameterTypeData unknown = host.Add(host.Function, true, "Odd", null, "<commonSA:Values type=\"COLOUR\"/>").TypeData;
       Exception error = Assert.Throws<Exception>(() => unknown.Type);
