@@ -64,9 +64,7 @@ namespace PST.Examples
       PCMNavigatorStructureObject function = new PCMNavigatorStructureObject(structure, device, new DataStructureObject(DataStructureObjectType.FUNCTION, DataStructureType.Configuration), "FUNCTION");
       PCMParameterDataServer server = new PCMParameterDataServer();
 
-      // PST reads definitions one element a line, so the whitespace between elements stays.
       XmlDocument document = new XmlDocument();
-      document.PreserveWhitespace = true;
       document.Load(definitions);
       ArrayList settings = new ArrayList();
       ArrayList changed = new ArrayList();

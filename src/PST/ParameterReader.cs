@@ -134,7 +134,7 @@ namespace PST
                             }
                             continue;
                         }
-                        // ReadInnerXml in getXMLValue moves the reader past the element it reads.
+                        // getXMLValue leaves the reader on the end tag of the element it reads.
                         // This is why each case below reads its attributes before it reads the
                         // element's value.
                         string key = this.getXMLNodeName(xReader);
@@ -873,12 +873,17 @@ namespace PST
         }
 
         /// <summary>
-        /// ReadInnerXml returns the element content as markup and advances the reader past the
-        /// element's end tag. Any attribute reads must happen before this call.
+        /// Returns the element content as markup and leaves the reader on the element's end tag, so
+        /// the next Read reaches the following sibling even with no whitespace between them. Any
+        /// attribute reads must happen before this call.
         /// </summary>
         private string getXMLValue(XmlReader xReader)
         {
-            return xReader.ReadInnerXml();
+            XmlReader subtree = xReader.ReadSubtree();
+            subtree.Read();
+            string value = subtree.ReadInnerXml();
+            subtree.Close();
+            return value;
         }
 
         /// <summary>

@@ -338,10 +338,13 @@ namespace PST
 
 						currentNode.Add("ChildNodes", childNodes);
 						complexConditionTable.Add(currentOper, currentNode);
-						// ReadInnerXml moves the reader past this element, so its nested
+						// The subtree reader leaves xr on this element's end tag, so its nested
 						// conditions are read only by the recursive call, with the shared counter
-						// and stack.
-						BuildComplexConditionTable(nso, xr.ReadInnerXml());
+						// and stack, and a sibling right after the end tag is still read.
+						XmlReader subtree = xr.ReadSubtree();
+						subtree.Read();
+						BuildComplexConditionTable(nso, subtree.ReadInnerXml());
+						subtree.Close();
 						condsDone++;
 					}
 					else

@@ -33,8 +33,8 @@ namespace PST.Tests
     }
 
     /// <summary>
-    /// Registers the setting on the owner, then hands it its type data, built from a definition
-    /// written one element a line, and hands the type data its parameter.
+    /// Registers the setting on the owner, then hands it its type data, built from a definition,
+    /// and hands the type data its parameter.
     /// </summary>
     public StoredParameter Add(PCMNavigatorStructureObject owner, bool edited, string name, object value, string definition, ResourceManager texts = null)
     {

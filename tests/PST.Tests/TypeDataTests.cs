@@ -75,12 +75,16 @@ namespace PST.Tests
     public void WithoutResourceManagerTheTextIdsAreTheTexts()
     {
       TestHost host = new TestHost("IED");
-      IParameterTypeData typeData = host.Add(host.Function, false, "StartValue", "1.5", FullDefinition).TypeData;
+      // Written with no whitespace between the elements.
+      IParameterTypeData typeData = host.Add(host.Function, false, "StartValue", "1.5", FullDefinition.Replace("\n", "")).TypeData;
 
       Assert.Equal("C_START", typeData.Caption);
       Assert.Equal("D_START", typeData.Description);
       Assert.Equal("U_XIN", typeData.Unit);
       Assert.Equal("E_OFF", typeData.ValueChoice[1].Text);
+      Assert.Equal(ParameterType.NUMERICAL, typeData.Type);
+      Assert.Equal(40.5, typeData.MaximumValue);
+      Assert.Equal(PresentationFormat.SECONDARY, typeData.NativeReperesentation);
     }
 
     [Fact]

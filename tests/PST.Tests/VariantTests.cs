@@ -52,13 +52,13 @@ namespace PST.Tests
       IParameterTypeData reset = host.Add(host.Function, true, "Reset", "0",
         "<commonSA:Case>\n" +
         "<commonSA:Condition type=\"node\" operator=\"AND\" childCount=\"2\">\n" +
-        "<commonSA:Condition parameter=\"Mode\" operator=\"BWAND\" value=\"2\"/>\n" +
         "<commonSA:Condition type=\"node\" operator=\"OR\" childCount=\"2\">\n" +
         "<commonSA:Condition parameter=\"Curve\" operator=\"&lt;\" value=\"3\"/>\n" +
         "<commonSA:Condition type=\"node\" operator=\"NOT\" childCount=\"1\">\n" +
         "<commonSA:Condition parameter=\"Curve\" operator=\"!=\" value=\"9\"/>\n" +
         "</commonSA:Condition>\n" +
-        "</commonSA:Condition>\n" +
+        "</commonSA:Condition>" +
+        "<commonSA:Condition parameter=\"Mode\" operator=\"BWAND\" value=\"2\"/>\n" +
         "</commonSA:Condition>\n" +
         "<commonSA:Max>1</commonSA:Max>\n" +
         "</commonSA:Case>\n" +
@@ -67,7 +67,7 @@ namespace PST.Tests
         "<commonSA:Max>2</commonSA:Max>\n" +
         "</commonSA:Case>").TypeData;
 
-      // 3 BWAND 2, and (9 < 3 or not 9 != 9).
+      // (9 < 3 or not 9 != 9), and 3 BWAND 2 right after the nested node.
       Assert.Equal(1, reset.MaximumValue);
       // (5 < 3 or not 5 != 9) fails.
       curve.SetValue("5", "user", "machine");
