@@ -540,7 +540,7 @@ namespace PST
 
     /// <summary>
     /// Unlike the edited variant, this checks the children of funcNso for protection functions and
-    /// then recurses into grandchildren. A protection function at funcNso itself is never asked.
+    /// recurses into the other children. A protection function at funcNso itself is never asked.
     /// </summary>
     private IParameter GetDepencyParameter(IPCMNavigatorStructureObject funcNso, string paramName)
     {
@@ -561,11 +561,8 @@ namespace PST
         }
         else
         {
-          foreach(IPCMNavigatorStructureObject ffnso in fnso.GetAllNodesOnObject())
-          {
-            parameter = GetDepencyParameter(ffnso, paramName);
-            if(parameter != null) return parameter;
-          }   
+          parameter = GetDepencyParameter(fnso, paramName);
+          if(parameter != null) return parameter;
         }
       }
       return null;

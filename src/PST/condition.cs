@@ -498,7 +498,7 @@ namespace PST
 		}
 		
 		/// <summary>
-		/// Checks only the children of funcNso and recurses from its grandchildren. FUNCTION nodes
+		/// Checks only the children of funcNso and recurses into the other children. FUNCTION nodes
 		/// are tested one level down, unlike the edited variant.
 		/// </summary>
 		private IParameter GetDepencyParameter(IPCMNavigatorStructureObject funcNso, string paramName)
@@ -519,12 +519,9 @@ namespace PST
 				}
 				else
 				{
-					foreach (IPCMNavigatorStructureObject nsoGrandChild in nsoChild.GetAllNodesOnObject())
-					{
-						par = GetDepencyParameter(nsoGrandChild, paramName);
-						if (par != null)
-							return par;
-					}
+					par = GetDepencyParameter(nsoChild, paramName);
+					if (par != null)
+						return par;
 				}
 			}
 			return null;

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using DRAVEVIO.PCM.Data.EnumTypes;
+using DRAVEVIO.PCM.PCMInterfaces;
 using DRAVEVIO.PCM.PCMInterfaces.Data.ParameterDataServer;
 using Xunit;
 
@@ -30,13 +32,18 @@ namespace PST.Tests
       "<commonSA:Max>2</commonSA:Max>\n" +
       "</commonSA:Case>";
 
+    // Mode is in a function beside Limit's, or in one below a component of the device.
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void FirstHoldingCaseIsReadWithTheDependencyFoundThroughTheDevice(bool edited)
+    [InlineData(true, false)]
+    [InlineData(false, false)]
+    [InlineData(false, true)]
+    public void FirstHoldingCaseIsReadWithTheDependencyFoundThroughTheDevice(bool edited, bool inComponent)
     {
       TestHost host = new TestHost("IED");
-      host.Add(host.OtherFunction, edited, "Mode", "1", "<commonSA:Values type=\"SINGLECHOICE\"/>");
+      PCMNavigatorStructureObject modeOwner = host.OtherFunction;
+      if (inComponent)
+        modeOwner = host.Node(host.Node((PCMNavigatorStructureObject) host.Function.GetParent(), DataStructureObjectType.IEDCOMPONENT, "LD0"), DataStructureObjectType.FUNCTION, "PHIPTOC");
+      host.Add(modeOwner, edited, "Mode", "1", "<commonSA:Values type=\"SINGLECHOICE\"/>");
       IParameterTypeData limit = host.Add(host.Function, edited, "Limit", "10", Limit).TypeData;
 
       Assert.Equal(100, limit.MaximumValue);
