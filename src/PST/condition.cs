@@ -181,6 +181,9 @@ namespace PST
 				// here is the code to extract the reference parameter value.
 				try
 				{				
+					// A missing value is no number when a reference parameter is given.
+					if(val == null && refParam != null)
+						throw new FormatException();
 					refParamValue = Convert.ToDouble(val,provider);
 				}
 				catch

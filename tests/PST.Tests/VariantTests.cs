@@ -21,10 +21,11 @@ namespace PST.Tests
       "<commonSA:Max>200</commonSA:Max>\n" +
       "</commonSA:Case>";
 
-    // The first case holds while Start is at most Limit's maximum.
+    // The first case holds while Start is at most Limit's maximum. A reference condition needs no
+    // value.
     private const string Threshold =
       "<commonSA:Case>\n" +
-      "<commonSA:Condition parameter=\"Start\" operator=\"&lt;=\" value=\"\" ref_parameter=\"Limit\" ref_attr=\"max\"/>\n" +
+      "<commonSA:Condition parameter=\"Start\" operator=\"&lt;=\" ref_parameter=\"Limit\" ref_attr=\"max\"/>\n" +
       "<commonSA:Max>1</commonSA:Max>\n" +
       "</commonSA:Case>\n" +
       "<commonSA:Case>\n" +
