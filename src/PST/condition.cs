@@ -765,10 +765,11 @@ namespace PST
 				}
 			}
 
-			// sName stays "unknown" when no matching menu entry is found.
+			// sName stays "unknown", and the menu empty, when no matching menu entry is found.
 			IParameterMenu parameterMenu = new ParameterMenu(sName);
 			((ParameterMenu)parameterMenu).Caption = rebNodeDescription;
-			MenuBuilderForSCL(node,parameterMenu,resourceManager);
+			if(node != null)
+				MenuBuilderForSCL(node,parameterMenu,resourceManager);
 			node=null;
 			if(menuLevelAdded)
 			{

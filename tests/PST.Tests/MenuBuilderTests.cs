@@ -91,5 +91,19 @@ namespace PST.Tests
       Assert.Equal("Mode", mode.Name);
       Assert.Equal("Operation", mode.LinkedParameter);
     }
+
+    [Fact]
+    public void FunctionWithoutMenuGivesAnEmptyUnknownMenu()
+    {
+      IParameterMenu menu = GetMenu(
+        "<commonSA:Object type=\"FUNCTION\">" +
+        "<commonSA:Name>PHLPTOC</commonSA:Name>" +
+        "<commonSA:Node id=\"N_PHLPTOC\" name=\"PHLPTOC1\"/>" +
+        "</commonSA:Object>");
+
+      Assert.Equal("unknown", menu.Name);
+      Assert.Equal("Overcurrent", menu.Caption);
+      Assert.Empty(menu.Menus);
+    }
   }
 }
