@@ -72,7 +72,7 @@ namespace PST
         /// unconditional read, and any other number selects the case-by-case read. Exceptions from
         /// building a ConditionResolver propagate out of this constructor.
         /// </summary>
-        public ParameterReader(string cases, string xmlFrag, IPCMNavigatorStructureObject nso, IParameterDataServer parameterDataServer, bool accountEditedParameters, ResourceManager resouceManager)
+        public ParameterReader(string cases, string xmlFrag, IPCMNavigatorStructureObject nso, IParameterDataServer parameterDataServer, bool accountEditedParameters, ResourceManager resourceManager)
         {
             this.funcNso = nso;
             // The numbers in the fragment use '.' as the decimal separator whatever the current
@@ -83,7 +83,7 @@ namespace PST
             this.provider.NumberGroupSeparator = ",";
             this.parameterDataServer = parameterDataServer;
             this.accountEditedParameters = accountEditedParameters;
-            this.readAttributes(cases, xmlFrag, resouceManager, nso);
+            this.readAttributes(cases, xmlFrag, resourceManager, nso);
             // The provider is only needed while the constructor parses the fragment. It is dropped
             // afterwards and no later member reads it.
             this.provider = null;
@@ -102,18 +102,18 @@ namespace PST
             XmlTextReader xReader = new XmlTextReader(xmlFrag, XmlNodeType.Element, context);
             if (xReader != null)
             {
-                bool flag;
-                int num2;
-                ConditionResolver resolver1;
-                int num = 0;
+                bool caseMatched;
+                int conditionsToSkip;
+                ConditionResolver resolver;
+                int caseTotal = 0;
                 this.accessCount = 0;
                 if (caseCount != null)
                 {
                     try
                     {
-                        // A failed parse leaves num at 0, so a malformed case count falls back to
-                        // the unconditional read below.
-                        num = int.Parse(caseCount);
+                        // A failed parse leaves caseTotal at 0, so a malformed case count falls
+                        // back to the unconditional read below.
+                        caseTotal = int.Parse(caseCount);
                     }
                     catch
                     {
@@ -122,7 +122,7 @@ namespace PST
                 // In this mode no condition is checked, and every recognised element overwrites or
                 // appends to its field. When an element repeats, the last occurrence wins, except
                 // Enum and Access, which accumulate.
-                if (num == 0)
+                if (caseTotal == 0)
                 {
                     while (xReader.Read())
                     {
@@ -246,10 +246,10 @@ namespace PST
                                 }
                                 try
                                 {
-                                    string str2 = this.getXMLAttribute(xReader, "dataCategory");
-                                    if (str2 != null)
+                                    string dataCategory = this.getXMLAttribute(xReader, "dataCategory");
+                                    if (dataCategory != null)
                                     {
-                                        switch (str2)
+                                        switch (dataCategory)
                                         {
                                             case "setting":
                                                 this.datacategory = ParameterFunction.Setting;
@@ -410,12 +410,12 @@ namespace PST
                 }
                 else
                 {
-                    // flag tells whether the case whose condition was evaluated most recently
-                    // matched. While flag is false, only AttributeName and Value are taken. num2
-                    // counts condition elements that the resolver has already consumed and that
-                    // must be skipped here.
-                    flag = false;
-                    num2 = 0;
+                    // caseMatched tells whether the case whose condition was evaluated most
+                    // recently matched. While it is false, only AttributeName and Value are taken.
+                    // conditionsToSkip counts condition elements that the resolver has already
+                    // consumed and that must be skipped here.
+                    caseMatched = false;
+                    conditionsToSkip = 0;
                     while (xReader.Read())
                     {
                         if (xReader.NodeType == XmlNodeType.EndElement)
@@ -456,28 +456,28 @@ namespace PST
                             case "commonSA:Case":
                                 // Each new case starts with no pending nested conditions, so its
                                 // first Condition element is evaluated.
-                                num2 = 0;
+                                conditionsToSkip = 0;
                                 break;
 
                             case "commonSA:Condition":
                                 // Skip the conditions that the previous resolver already read,
-                                // counting num2 down. With no navigator object, no condition is
-                                // ever evaluated, so flag stays false and only unconditional
-                                // fields are read.
-                                if ((nso == null) || (num2 >= 1))
+                                // counting conditionsToSkip down. With no navigator object, no
+                                // condition is ever evaluated, so caseMatched stays false and only
+                                // unconditional fields are read.
+                                if ((nso == null) || (conditionsToSkip >= 1))
                                 {
-                                    num2--;
+                                    conditionsToSkip--;
                                     break;
                                 }
                                 // A matching case has already been read completely. Closing the
                                 // reader makes the next Read return false, so the first matching
                                 // case wins and later cases are ignored.
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     xReader.Close();
                                     break;
                                 }
-                                resolver1 = null;
+                                resolver = null;
                                 try
                                 {
                                     // Any type other than "node", including a missing type, is
@@ -486,35 +486,35 @@ namespace PST
                                     // where non-numeric text throws and is rethrown below.
                                     if (this.getXMLAttribute(xReader, "type") != "node")
                                     {
-                                        resolver1 = new ConditionResolver(nso, this.getXMLAttribute(xReader, "parameter"), this.getXMLAttribute(xReader, "operator"), this.getXMLAttribute(xReader, "value"), this.getXMLAttribute(xReader, "ref_parameter"), this.getXMLAttribute(xReader, "ref_attr"), this.parameterDataServer, this.accountEditedParameters);
+                                        resolver = new ConditionResolver(nso, this.getXMLAttribute(xReader, "parameter"), this.getXMLAttribute(xReader, "operator"), this.getXMLAttribute(xReader, "value"), this.getXMLAttribute(xReader, "ref_parameter"), this.getXMLAttribute(xReader, "ref_attr"), this.parameterDataServer, this.accountEditedParameters);
                                     }
                                     else
                                     {
-                                        resolver1 = new ConditionResolver(nso, int.Parse(this.getXMLAttribute(xReader, "childCount")), this.getXMLAttribute(xReader, "index"), this.getXMLAttribute(xReader, "operator"), this.getXMLValue(xReader), this.parameterDataServer, this.accountEditedParameters);
+                                        resolver = new ConditionResolver(nso, int.Parse(this.getXMLAttribute(xReader, "childCount")), this.getXMLAttribute(xReader, "index"), this.getXMLAttribute(xReader, "operator"), this.getXMLValue(xReader), this.parameterDataServer, this.accountEditedParameters);
                                     }
                                 }
-                                catch (Exception exception1)
+                                catch (Exception exception)
                                 {
                                     // The reader is closed before rethrowing, so a failed
                                     // condition does not leave it open.
                                     xReader.Close();
-                                    throw exception1;
+                                    throw exception;
                                 }
-                                flag = resolver1.IsConditionTrue();
+                                caseMatched = resolver.IsConditionTrue();
                                 // Each evaluated condition replaces the dependency table, so the
                                 // table reflects the last condition evaluated, not all of them.
-                                this.dependentParameters = resolver1.DependentParameters();
+                                this.dependentParameters = resolver.DependentParameters();
                                 // The resolver reports how many condition elements it consumed.
                                 // The same number of following Condition elements is then skipped
                                 // by the branch above.
-                                num2 = resolver1.ConditionsRead();
+                                conditionsToSkip = resolver.ConditionsRead();
                                 break;
 
                             case "commonSA:Access":
                                 // Access entries of non-matching cases are ignored. accessCount
                                 // grows only for the matching case and for entries outside any
                                 // condition.
-                                if (!flag)
+                                if (!caseMatched)
                                 {
                                     break;
                                 }
@@ -549,7 +549,7 @@ namespace PST
                                 break;
 
                             case "commonSA:DescID":
-                                if (!flag)
+                                if (!caseMatched)
                                 {
                                     break;
                                 }
@@ -570,7 +570,7 @@ namespace PST
                                 break;
 
                             case "commonSA:CaptionID":
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     try
                                     {
@@ -590,7 +590,7 @@ namespace PST
                                 break;
 
                             case "commonSA:Values":
-                                if (!flag)
+                                if (!caseMatched)
                                 {
                                     break;
                                 }
@@ -603,11 +603,10 @@ namespace PST
                                 }
                                 try
                                 {
-                                    string xMLAttribute = "";
-                                    xMLAttribute = this.getXMLAttribute(xReader, "dataCategory");
-                                    if (xMLAttribute != null)
+                                    string dataCategory = this.getXMLAttribute(xReader, "dataCategory");
+                                    if (dataCategory != null)
                                     {
-                                        switch (xMLAttribute)
+                                        switch (dataCategory)
                                         {
                                             case "setting":
                                                 this.datacategory = ParameterFunction.Setting;
@@ -636,7 +635,7 @@ namespace PST
                                 break;
 
                             case "commonSA:Min":
-                                if (!flag)
+                                if (!caseMatched)
                                 {
                                     break;
                                 }
@@ -651,7 +650,7 @@ namespace PST
 
                             case "commonSA:Max":
                             case "commonSA:Length":
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     try
                                     {
@@ -664,7 +663,7 @@ namespace PST
                                 break;
 
                             case "commonSA:Step":
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     try
                                     {
@@ -677,7 +676,7 @@ namespace PST
                                 break;
 
                             case "commonSA:Formats":
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     try
                                     {
@@ -690,7 +689,7 @@ namespace PST
                                 break;
 
                             case "commonSA:Format":
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     try
                                     {
@@ -738,7 +737,7 @@ namespace PST
                                 break;
 
                             case "commonSA:Enum":
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     try
                                     {
@@ -759,7 +758,7 @@ namespace PST
                                 break;
 
                             case "commonSA:OnlineHelpRef":
-                                if (flag)
+                                if (caseMatched)
                                 {
                                     try
                                     {
@@ -894,19 +893,18 @@ namespace PST
         /// </summary>
         private string GetProtocol(IPCMNavigatorStructureObject nso)
         {
-            IPCMNavigatorStructureObject iObj = null;
-            string str = "";
+            IPCMNavigatorStructureObject configurationNso = null;
             // Outside the Configuration view, the same object is first looked up in the
             // Configuration structure, because the protocol is only searched for along that tree.
             if (!nso.Kernel.Navigator.ActiveStructure.Equals(DataStructureType.Configuration))
             {
                 IPCMNavigatorStructure[] structures = nso.Kernel.Navigator.GetStructures();
                 IPCMNavigatorStructure structure = null;
-                foreach (IPCMNavigatorStructure structure2 in structures)
+                foreach (IPCMNavigatorStructure candidate in structures)
                 {
-                    if (structure2.StructureType.Equals(DataStructureType.Configuration))
+                    if (candidate.StructureType.Equals(DataStructureType.Configuration))
                     {
-                        structure = structure2;
+                        structure = candidate;
                         break;
                     }
                 }
@@ -916,7 +914,7 @@ namespace PST
                     // a missing Configuration structure, lands in the catch and yields "".
                     if (((DataStructureObject) nso.Dso).DataStructureTypeCollection.Contains(DataStructureType.Configuration))
                     {
-                        iObj = structure.GetObject(nso.Dso);
+                        configurationNso = structure.GetObject(nso.Dso);
                     }
                     else
                     {
@@ -930,21 +928,21 @@ namespace PST
             }
             else
             {
-                iObj = nso;
+                configurationNso = nso;
             }
-            while (iObj != null)
+            while (configurationNso != null)
             {
-                if (iObj.Dso.DataStructureObjectType.Equals(DataStructureObjectType.Root))
+                if (configurationNso.Dso.DataStructureObjectType.Equals(DataStructureObjectType.Root))
                 {
                     break;
                 }
-                if (iObj.Dso.HasProperty("ProtocolName"))
+                if (configurationNso.Dso.HasProperty("ProtocolName"))
                 {
-                    return (string) iObj.Dso.GetPropertyValue("ProtocolName");
+                    return (string) configurationNso.Dso.GetPropertyValue("ProtocolName");
                 }
-                iObj = iObj.GetParent();
+                configurationNso = configurationNso.GetParent();
             }
-            return str;
+            return "";
         }
 
         /// <summary>
