@@ -62,7 +62,6 @@ namespace PST
 
         // The edited flag picks which data server lookups and which change events are used for
         // dependencies. It is decided by the runtime interface name, not by the declared type.
-        isEditedParameter = false;
         if (this.Parameter.GetType().GetInterface("IEditedParameter") != null)
           isEditedParameter = true;
         else
@@ -77,49 +76,48 @@ namespace PST
         if  (parameterReader.DependentParameters().Count != 0)
         {
           string paraValueOrType;
-          IEditedParameter dependenParameter;
-          IParameter deParameter;
+          IEditedParameter dependentEditedParameter;
+          IParameter dependentParameter;
 
           foreach (string dependentParameterName in parameterReader.DependentParameters().Keys)
           {
-            paraValueOrType="";
             paraValueOrType = parameterReader.DependentParameters()[dependentParameterName].ToString();
             if (isEditedParameter)
             {
-              dependenParameter = null;
+              dependentEditedParameter = null;
               try	
               {
                 // The first lookup is relative to this parameter's owner. If it throws, the search
                 // moves to the IED above the owner and walks its nodes. A dependency that neither
                 // search finds leaves the reference null, and the subscription line then throws.
-                dependenParameter = this.iParameterDataServer.GetEditedParameter(this.parameter.Owner, dependentParameterName);
+                dependentEditedParameter = this.iParameterDataServer.GetEditedParameter(this.parameter.Owner, dependentParameterName);
               }
               catch
               {
-                dependenParameter = GetDepencyEditedParameter(GetParentIEDNso(this.parameter.Owner), dependentParameterName);
+                dependentEditedParameter = GetDependencyEditedParameter(GetParentIEDNso(this.parameter.Owner), dependentParameterName);
               }
               if (string.Compare(paraValueOrType, "VALUE", true) == 0 )
-                dependenParameter.editedParameterChanged += new EditedParameterEventHandler(DependentParameterValueChanged);		                     
+                dependentEditedParameter.editedParameterChanged += new EditedParameterEventHandler(DependentParameterValueChanged);		                     
               else
-                dependenParameter.TypeData.typeDataChanged += new TypeDataEventHandler(DependentParameterTypeDataChanged);
+                dependentEditedParameter.TypeData.typeDataChanged += new TypeDataEventHandler(DependentParameterTypeDataChanged);
             }
             else
             {
               // This branch mirrors the edited branch but uses plain parameters and
               // parameterChanged.
-              deParameter = null;
+              dependentParameter = null;
               try	
               {
-                deParameter = this.iParameterDataServer.GetParameter(this.parameter.Owner, dependentParameterName);
+                dependentParameter = this.iParameterDataServer.GetParameter(this.parameter.Owner, dependentParameterName);
               }
               catch
               {
-                deParameter = GetDepencyParameter(GetParentIEDNso(this.parameter.Owner), dependentParameterName);
+                dependentParameter = GetDependencyParameter(GetParentIEDNso(this.parameter.Owner), dependentParameterName);
               }
               if (string.Compare(paraValueOrType, "VALUE", true) == 0 ) 
-                deParameter.parameterChanged += new ParameterEventHandler(DependentParameterValueChanged);
+                dependentParameter.parameterChanged += new ParameterEventHandler(DependentParameterValueChanged);
               else
-                deParameter.TypeData.typeDataChanged += new TypeDataEventHandler(DependentParameterTypeDataChanged);
+                dependentParameter.TypeData.typeDataChanged += new TypeDataEventHandler(DependentParameterTypeDataChanged);
             }
           }
         }
@@ -258,7 +256,7 @@ namespace PST
         // The result always has three slots indexed by category: 0 basic, 1 advanced, 2 expert.
         // Row i of the reader's table gives access in column 0, category in column 1 and enabled
         // in column 2.
-        ParameterAccess[] iParameter = new ParameterAccess[3];
+        ParameterAccess[] parameterAccess = new ParameterAccess[3];
         ParameterCategory parameterCategory;
         IEDAccess access;
         bool enabled = false;
@@ -366,17 +364,17 @@ namespace PST
           switch(parameterCategory)
           {
             case ParameterCategory.basic:
-              iParameter[0] = new ParameterAccess(parameterCategory, access, enabled);
+              parameterAccess[0] = new ParameterAccess(parameterCategory, access, enabled);
               break;
             case ParameterCategory.advanced:
-              iParameter[1] = new ParameterAccess(parameterCategory, access, enabled);
+              parameterAccess[1] = new ParameterAccess(parameterCategory, access, enabled);
               break;
             case ParameterCategory.expert:
-              iParameter[2] = new ParameterAccess(parameterCategory, access, enabled);
+              parameterAccess[2] = new ParameterAccess(parameterCategory, access, enabled);
               break;
           }
         }
-        return iParameter;
+        return parameterAccess;
       }
     }
 
@@ -484,25 +482,25 @@ namespace PST
     /// </summary>
     private IPCMNavigatorStructureObject GetParentIEDNso(IPCMNavigatorStructureObject selectedNso)
     {
-      IPCMNavigatorStructureObject fNso = selectedNso;
+      IPCMNavigatorStructureObject parentNso = selectedNso;
       try
       {
-        while(fNso.Dso.DataStructureObjectType != DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.OBJIED &&
-          fNso.Dso.DataStructureObjectType != DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.IEDCOMPONENT)
+        while(parentNso.Dso.DataStructureObjectType != DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.OBJIED &&
+          parentNso.Dso.DataStructureObjectType != DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.IEDCOMPONENT)
         {
-          fNso = fNso.GetParent();
-          if (fNso == null||fNso.Dso.DataStructureObjectType == DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.ATRIUMFOLDER)
+          parentNso = parentNso.GetParent();
+          if (parentNso == null||parentNso.Dso.DataStructureObjectType == DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.ATRIUMFOLDER)
           {
-            fNso = null;
+            parentNso = null;
             break;
           }
         }
       }
       catch
       {
-        fNso = null;
+        parentNso = null;
       }
-      return fNso;
+      return parentNso;
     }
 
     /// <summary>
@@ -510,7 +508,7 @@ namespace PST
     /// parameter, and the first match found is returned. A failed lookup on one function is
     /// ignored, so the search moves on to the next.
     /// </summary>
-    private IEditedParameter GetDepencyEditedParameter(IPCMNavigatorStructureObject funcNso, string paramName)
+    private IEditedParameter GetDependencyEditedParameter(IPCMNavigatorStructureObject funcNso, string paramName)
     {                
       IEditedParameter editedParameter=null;
       if(funcNso.Dso.DataStructureObjectType == 
@@ -529,9 +527,9 @@ namespace PST
       {
         // A null funcNso, from an IED that was not found, throws here. That exception reaches the
         // Parameter setter.
-        foreach(IPCMNavigatorStructureObject fnso in funcNso.GetAllNodesOnObject())
+        foreach(IPCMNavigatorStructureObject childNso in funcNso.GetAllNodesOnObject())
         {
-          editedParameter = GetDepencyEditedParameter(fnso, paramName);
+          editedParameter = GetDependencyEditedParameter(childNso, paramName);
           if(editedParameter != null) return editedParameter;
         }   
       }
@@ -542,17 +540,17 @@ namespace PST
     /// Unlike the edited variant, this checks the children of funcNso for protection functions and
     /// recurses into the other children. A protection function at funcNso itself is never asked.
     /// </summary>
-    private IParameter GetDepencyParameter(IPCMNavigatorStructureObject funcNso, string paramName)
+    private IParameter GetDependencyParameter(IPCMNavigatorStructureObject funcNso, string paramName)
     {
       IParameter parameter = null;
-      foreach(IPCMNavigatorStructureObject fnso in funcNso.GetAllNodesOnObject())
+      foreach(IPCMNavigatorStructureObject childNso in funcNso.GetAllNodesOnObject())
       {    
-        if(fnso.Dso.DataStructureObjectType == 
+        if(childNso.Dso.DataStructureObjectType == 
           DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.OBJPROTECTIONFUNCTION)
         {
           try
           {
-            parameter = this.iParameterDataServer.GetParameter(fnso, paramName);
+            parameter = this.iParameterDataServer.GetParameter(childNso, paramName);
             return parameter;                
           }
           catch
@@ -561,7 +559,7 @@ namespace PST
         }
         else
         {
-          parameter = GetDepencyParameter(fnso, paramName);
+          parameter = GetDependencyParameter(childNso, paramName);
           if(parameter != null) return parameter;
         }
       }

@@ -158,7 +158,7 @@ namespace PST
 					{
 						// When the direct lookup throws, the parameter is searched for under the
 						// enclosing IED or subnetwork node.
-						par = GetDepencyEditedParameter(GetParentIEDNso(nso), paramName);
+						par = GetDependencyEditedParameter(GetParentIEDNso(nso), paramName);
 					}
 					paramToBeVaried = Convert.ToDouble(par.GetValue().ToString(),provider);
 				}
@@ -171,7 +171,7 @@ namespace PST
 					}
 					catch
 					{
-						par = GetDepencyParameter(GetParentIEDNso(nso), paramName);
+						par = GetDependencyParameter(GetParentIEDNso(nso), paramName);
 					}
 					paramToBeVaried = Convert.ToDouble(par.GetValue().ToString(),provider);
 				}
@@ -474,7 +474,7 @@ namespace PST
 		/// Depth-first search below funcNso. The first FUNCTION node that yields the parameter
 		/// wins. A lookup that throws on one function moves the search on to the next.
 		/// </summary>
-		private IEditedParameter GetDepencyEditedParameter(IPCMNavigatorStructureObject funcNso, string paramName)
+		private IEditedParameter GetDependencyEditedParameter(IPCMNavigatorStructureObject funcNso, string paramName)
 		{
 			IEditedParameter par = null;
 			if(funcNso.Dso.DataStructureObjectType == DataStructureObjectType.FUNCTION)
@@ -492,7 +492,7 @@ namespace PST
 				IPCMNavigatorStructureObject[] nsoParent = funcNso.GetAllNodesOnObject();
 				foreach (IPCMNavigatorStructureObject nsoChild in nsoParent)
 				{
-					par = GetDepencyEditedParameter(nsoChild, paramName);
+					par = GetDependencyEditedParameter(nsoChild, paramName);
 					if (par != null)
 						return par;
 				}
@@ -504,7 +504,7 @@ namespace PST
 		/// Checks only the children of funcNso and recurses into the other children. FUNCTION nodes
 		/// are tested one level down, unlike the edited variant.
 		/// </summary>
-		private IParameter GetDepencyParameter(IPCMNavigatorStructureObject funcNso, string paramName)
+		private IParameter GetDependencyParameter(IPCMNavigatorStructureObject funcNso, string paramName)
 		{
 			IParameter par = null;
 			IPCMNavigatorStructureObject[] nsoParent = funcNso.GetAllNodesOnObject();
@@ -522,7 +522,7 @@ namespace PST
 				}
 				else
 				{
-					par = GetDepencyParameter(nsoChild, paramName);
+					par = GetDependencyParameter(nsoChild, paramName);
 					if (par != null)
 						return par;
 				}
