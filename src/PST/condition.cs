@@ -133,17 +133,14 @@ namespace PST
 		/// Returns false if any lookup or conversion throws. A missing parameter therefore makes
 		/// the comparison false rather than raising an error.
 		/// </summary>
-		private bool SimpleConditionResolver(IPCMNavigatorStructureObject nso, string param, string oper, string val, string refParam, string refAttr)
+		private bool SimpleConditionResolver(IPCMNavigatorStructureObject nso, string paramName, string operatorString, string val, string refParamName, string refAttr)
 		{
 			try
 			{
-				// getting the parameter name for whom the condition is to be varified
-				string paramName = param;
 				// adding this parameter name to dependency list.
 				AddParameterToDependencyTable(paramName, "Value");
 
-				string operatorString = oper;
-				double paramToBeVaried = 0;
+				double paramValue = 0;
 
 				// Edited values take precedence when accountEditedParameters is set. Otherwise the
 				// stored parameter values are used.
@@ -152,7 +149,7 @@ namespace PST
 					IEditedParameter par = null;
 					try
 					{
-						par = parameterDataServer.GetEditedParameter(nso, paramName) as IEditedParameter;
+						par = parameterDataServer.GetEditedParameter(nso, paramName);
 					}
 					catch
 					{
@@ -160,20 +157,20 @@ namespace PST
 						// enclosing IED or subnetwork node.
 						par = GetDependencyEditedParameter(GetParentIEDNso(nso), paramName);
 					}
-					paramToBeVaried = Convert.ToDouble(par.GetValue().ToString(),provider);
+					paramValue = Convert.ToDouble(par.GetValue().ToString(),provider);
 				}
 				else
 				{
 					IParameter par = null;
 					try
 					{
-						par = parameterDataServer.GetParameter(nso, paramName) as IParameter;
+						par = parameterDataServer.GetParameter(nso, paramName);
 					}
 					catch
 					{
 						par = GetDependencyParameter(GetParentIEDNso(nso), paramName);
 					}
-					paramToBeVaried = Convert.ToDouble(par.GetValue().ToString(),provider);
+					paramValue = Convert.ToDouble(par.GetValue().ToString(),provider);
 				}
 
 				double refParamValue = 0;
@@ -182,13 +179,12 @@ namespace PST
 				try
 				{				
 					// A missing value is no number when a reference parameter is given.
-					if(val == null && refParam != null)
+					if(val == null && refParamName != null)
 						throw new FormatException();
 					refParamValue = Convert.ToDouble(val,provider);
 				}
 				catch
 				{
-					string refParamName = refParam;
 					//adding this parameter name to dependency list.
 					AddParameterToDependencyTable(refParamName, refAttr);
 					if(refAttr == "min")
@@ -234,7 +230,7 @@ namespace PST
 
 				// This counts only the simple conditions that were evaluated without throwing.
 				condsDone++;
-				return ConditionExecutor(paramToBeVaried,operatorString, refParamValue);
+				return ConditionExecutor(paramValue,operatorString, refParamValue);
 			}
 			catch{return false;}
 		}
@@ -266,7 +262,7 @@ namespace PST
 				Hashtable tempNode = (Hashtable) complexConditionTable[i];
 				// Leaf conditions already hold a bool and are skipped. Only operator strings are
 				// resolved here.
-				if(tempNode["Condition"].GetType() != Type.GetType("System.Boolean"))
+				if(tempNode["Condition"].GetType() != typeof(bool))
 				{
 					// An unrecognised operator resolves to false.
 					bool tempBool = false;
@@ -323,11 +319,11 @@ namespace PST
 						//This node is another complex condition.
 						// add this node information to ComplexConditionTable.
 						Hashtable currentNode = new Hashtable();
-						int currentOper = -1;
+						int nodeKey = -1;
 						currentNode.Add("Condition",xr.GetAttribute("operator"));
 						// If the stack is empty, this node is stored under key -1. Key -1 is
 						// outside the range the resolver walks.
-						try{currentOper = Convert.ToInt32(childStack.Pop());}
+						try{nodeKey = Convert.ToInt32(childStack.Pop());}
 						catch{}
 						ArrayList childNodes = new ArrayList();
 						// childCount is required on "node" elements. int.Parse throws if it is
@@ -340,7 +336,7 @@ namespace PST
 						}
 
 						currentNode.Add("ChildNodes", childNodes);
-						complexConditionTable.Add(currentOper, currentNode);
+						complexConditionTable.Add(nodeKey, currentNode);
 						// The subtree reader leaves xr on this element's end tag, so its nested
 						// conditions are read only by the recursive call, with the shared counter
 						// and stack, and a sibling right after the end tag is still read.
@@ -489,8 +485,8 @@ namespace PST
 			}
 			else
 			{
-				IPCMNavigatorStructureObject[] nsoParent = funcNso.GetAllNodesOnObject();
-				foreach (IPCMNavigatorStructureObject nsoChild in nsoParent)
+				IPCMNavigatorStructureObject[] nsoChildren = funcNso.GetAllNodesOnObject();
+				foreach (IPCMNavigatorStructureObject nsoChild in nsoChildren)
 				{
 					par = GetDependencyEditedParameter(nsoChild, paramName);
 					if (par != null)
@@ -507,8 +503,8 @@ namespace PST
 		private IParameter GetDependencyParameter(IPCMNavigatorStructureObject funcNso, string paramName)
 		{
 			IParameter par = null;
-			IPCMNavigatorStructureObject[] nsoParent = funcNso.GetAllNodesOnObject();
-			foreach (IPCMNavigatorStructureObject nsoChild in nsoParent)
+			IPCMNavigatorStructureObject[] nsoChildren = funcNso.GetAllNodesOnObject();
+			foreach (IPCMNavigatorStructureObject nsoChild in nsoChildren)
 			{
 				if(nsoChild.Dso.DataStructureObjectType == DataStructureObjectType.FUNCTION)
 				{
@@ -565,7 +561,7 @@ namespace PST
 			{
 				// Stops scanning once both the function menu and the function-group node have been
 				// found.
-				if(flagRebNode && flagObject!=false)
+				if(flagRebNode && flagObject)
 					break;
 				
 				
@@ -766,16 +762,15 @@ namespace PST
 			}
 
 			// sName stays "unknown", and the menu empty, when no matching menu entry is found.
-			IParameterMenu parameterMenu = new ParameterMenu(sName);
-			((ParameterMenu)parameterMenu).Caption = rebNodeDescription;
+			ParameterMenu parameterMenu = new ParameterMenu(sName);
+			parameterMenu.Caption = rebNodeDescription;
 			if(node != null)
 				MenuBuilderForSCL(node,parameterMenu,resourceManager);
-			node=null;
 			if(menuLevelAdded)
 			{
-				IParameterMenu parameterMenuWithREBNode = new ParameterMenu(rebNodeName);
-				((ParameterMenu)parameterMenuWithREBNode).Caption = rebNodeCaption;
-				((ParameterMenu)parameterMenuWithREBNode).addMenu(parameterMenu);
+				ParameterMenu parameterMenuWithREBNode = new ParameterMenu(rebNodeName);
+				parameterMenuWithREBNode.Caption = rebNodeCaption;
+				parameterMenuWithREBNode.addMenu(parameterMenu);
 				return parameterMenuWithREBNode;
 			}
 			else
@@ -823,8 +818,7 @@ namespace PST
 					}
 				}
 				catch{}
-				ParameterMenu parameterMenu = null;
-				parameterMenu = new ParameterMenu(objChildNode.Attributes["name"].Value);
+				ParameterMenu parameterMenu = new ParameterMenu(objChildNode.Attributes["name"].Value);
 				if(resourceManager != null && resourceManager.GetString(objChildNode.Attributes["id"].Value) != null)
 					parameterMenu.Caption = resourceManager.GetString(objChildNode.Attributes["id"].Value);
 				else
@@ -903,12 +897,7 @@ namespace PST
 		{
 			get
 			{
-				try
-				{
-					return parent;
-				}
-				catch{}
-				return null;
+				return parent;
 			}
 			set
 			{
